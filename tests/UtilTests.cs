@@ -52,9 +52,10 @@ public class UtilTests
     static readonly byte[] Logo = Enumerable.Range(0, 256).Select(i => (byte)i).ToArray();
     static readonly string LogoPath = Path.GetTempFileName();
 
+    static UtilTests() { File.WriteAllBytes(LogoPath, Logo); }
+
     static Util Filled(string url)
     {
-        File.WriteAllBytes(LogoPath, Logo);
         return new Util { EmpresaId = "101", APIKey = "chave-101", Url = url + "{0}/logo", Logotipo = LogoPath };
     }
 
