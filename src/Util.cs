@@ -66,11 +66,10 @@ namespace BridaVan.eNotas
                 return (false);
             }
 
-            // valores que serão enviados para a API
-            Byte[] logo = File.ReadAllBytes( Logotipo );
-
             try
             {
+                // valores que serão enviados para a API
+                Byte[] logo = File.ReadAllBytes( Logotipo );
 
                 // The uploaded name is always the company id plus ".png", whatever the file's real
                 // format.

@@ -109,6 +109,19 @@ public class UtilTests
     }
 
     [Fact]
+    public void UnreadableLogoLandsInLastError()
+    {
+        using (var server = new Server(200))
+        using (new FileStream(LogoPath, FileMode.Open, FileAccess.Read, FileShare.None))
+        {
+            var util = Filled(server.Url);
+            Assert.False(util.UploadLogo());
+            Assert.NotEqual("", util.LastError);
+            Assert.Null(server.Body);
+        }
+    }
+
+    [Fact]
     public void SendingErrorsLandInLastError()
     {
         var closed = new Server(200);
