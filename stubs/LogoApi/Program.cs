@@ -6,9 +6,9 @@ string dir = app.Configuration["LogoDir"] ?? "logos";
 
 app.MapPost("/empresas/{empresaId}/logo", async (string empresaId, HttpRequest request) =>
 {
-    if (request.Headers.Authorization != key) return Results.StatusCode(401);
+    if (request.Headers.Authorization != key) return Results.Unauthorized();
     var file = request.HasFormContentType ? (await request.ReadFormAsync()).Files["logotipo"] : null;
-    if (file == null) return Results.StatusCode(400);
+    if (file == null) return Results.BadRequest();
     Directory.CreateDirectory(dir);
     using (var stream = File.Create(Path.Combine(dir, Path.GetFileName(file.FileName))))
         await file.CopyToAsync(stream);
